@@ -300,9 +300,9 @@ namespace Pelnomex.Logging
         {
             try
             {
-                // Only a backslash counts as a separator; a path without one gives -1, Substring
-                // throws and the method returns false.
-                int nIdx = strLogPath.Trim().LastIndexOf(@"\");
+                // Only the platform's directory separator counts; a path without one gives -1,
+                // Substring throws and the method returns false.
+                int nIdx = strLogPath.Trim().LastIndexOf(Path.DirectorySeparatorChar);
                 string strDirPath = strLogPath.Trim().Substring(0, nIdx);
                 if (!Directory.Exists(strDirPath))
                 {
