@@ -133,9 +133,8 @@ namespace Pelnomex.Logging
             FileStream objFileStream;
             if (string.IsNullOrEmpty(LogFilePath)) // Path not specified
             {
-                // The default path is created on demand; if that fails LogFilePath becomes empty
-                // and the later write fails.
-                LogFilePath = GetLogFilePath();
+                // Today's default file is created on demand; if that fails the later write fails.
+                GetLogFilePath();
             }
             else if (!File.Exists(LogFilePath)) // specified file not found : create new w/file name
             {
@@ -160,16 +159,18 @@ namespace Pelnomex.Logging
         /// </summary>
         public static bool WriteErrorLog(Exception objException, string RefNumber)
         {
+            // Today's file is looked up on each call, so a new file starts after midnight.
+            string strLogFilePath = LogFilePath;
             if (string.IsNullOrEmpty(LogFilePath)) // Path not specified
             {
-                LogFilePath = GetLogFilePath();
+                strLogFilePath = GetLogFilePath();
             }
             bool status = false;
             string strBuf = string.Empty;
             StackTrace stackTrace = new System.Diagnostics.StackTrace();
             try
             {
-                using (StreamWriter objWriter = new StreamWriter(LogFilePath, true))
+                using (StreamWriter objWriter = new StreamWriter(strLogFilePath, true))
                 {
                     objWriter.WriteLine("Machine       : {0}", Environment.MachineName);
                     objWriter.WriteLine("Reference#    : {0}", RefNumber);
@@ -196,16 +197,18 @@ namespace Pelnomex.Logging
         /// </summary>
         public static bool WritePelnomexExceptionLog(string RefNumber)
         {
+            // Today's file is looked up on each call, so a new file starts after midnight.
+            string strLogFilePath = LogFilePath;
             if (string.IsNullOrEmpty(LogFilePath)) // Path not specified
             {
-                LogFilePath = GetLogFilePath();
+                strLogFilePath = GetLogFilePath();
             }
             bool status = false;
             string strBuf = string.Empty;
             StackTrace stackTrace = new System.Diagnostics.StackTrace();
             try
             {
-                using (StreamWriter objWriter = new StreamWriter(LogFilePath, true))
+                using (StreamWriter objWriter = new StreamWriter(strLogFilePath, true))
                 {
                     objWriter.WriteLine("Machine       : {0}", Environment.MachineName);
                     objWriter.WriteLine("Reference#    : {0}", RefNumber);
@@ -230,13 +233,14 @@ namespace Pelnomex.Logging
         #region Debug Routine
 
         /// <summary>
-        /// Fills LogFilePath as a side effect even though this method only writes to DebugLogPath.
+        /// Creates today's log file as a side effect when LogFilePath is unset, even though this
+        /// method only writes to DebugLogPath.
         /// </summary>
         public static bool WriteDebugLog(string Message)
         {
             if (string.IsNullOrEmpty(LogFilePath)) // Path not specified
             {
-                LogFilePath = GetLogFilePath();
+                GetLogFilePath();
             }
             bool status = false;
             string strBuf = string.Empty;
