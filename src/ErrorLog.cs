@@ -342,9 +342,8 @@ namespace Pelnomex.Logging
                 {
                     FolderName = BinFolder.Substring(0, indexOfBinFolder);
                 }
-                // Strips every "bin" in the path, not only a trailing bin folder, so a parent
-                // directory whose name contains "bin" is altered too.
-                string ApplicationPPath = FolderName.Replace("bin", "");
+                // Strips only a trailing bin folder name, keeping the separator before it.
+                string ApplicationPPath = FolderName.EndsWith(@"\bin") ? FolderName.Substring(0, FolderName.Length - 3) : FolderName;
                 return ApplicationPPath;
             }
             catch (Exception)
