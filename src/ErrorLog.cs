@@ -41,9 +41,11 @@ namespace Pelnomex.Logging
                         EventLog.CreateEventSource(strSrc, "Application");
                     }
 
-                    EventLog objLog = new EventLog();
-                    objLog.Source = strSrc;
-                    objLog.WriteEntry(objException.Message, EventLogEntryType.Error);
+                    using (EventLog objLog = new EventLog())
+                    {
+                        objLog.Source = strSrc;
+                        objLog.WriteEntry(objException.Message, EventLogEntryType.Error);
+                    }
                 }
                 else
                 {
