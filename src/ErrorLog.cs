@@ -22,14 +22,10 @@ namespace Pelnomex.Logging
         {
             try
             {
-                bool isEnbabled = false;
-
-               isEnbabled = CheckLoggingEnabled();
-               if (!isEnbabled)  
-               {
-
-                   return true;
-               }
+                if (!CheckLoggingEnabled())
+                {
+                    return true;
+                }
                 // Log errors to event viewer if bLogType is true, else log to the custom log file.
                 if (bLogType)
                 {
