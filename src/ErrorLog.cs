@@ -59,23 +59,20 @@ namespace Pelnomex.Logging
         }
         private static bool CheckLoggingEnabled()
         {
-            string LoggingStatusConfigFile = string.Empty;
-            LoggingStatusConfigFile = GetLoggingStatusConfigFileName();
+            string LoggingStatusConfigFile = GetLoggingStatusConfigFileName();
             // With no settings file in either location, logging stays on by default.
             if (LoggingStatusConfigFile.Equals(string.Empty))
             {
                 return true;
             }
 
-            bool LogEntry = GetValueFromXml(LoggingStatusConfigFile);
-            return LogEntry;
+            return GetValueFromXml(LoggingStatusConfigFile);
 
         }
         private static string GetLoggingStatusConfigFileName()
         {
-            string ConfigFile = string.Empty;
             // The base directory is checked first; the parent of the bin folder is the fallback.
-            ConfigFile = AppDomain.CurrentDomain.BaseDirectory + @"LoggingStatus.Config";
+            string ConfigFile = AppDomain.CurrentDomain.BaseDirectory + @"LoggingStatus.Config";
             if (File.Exists(ConfigFile))
             {
                 return ConfigFile;
