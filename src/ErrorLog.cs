@@ -98,10 +98,10 @@ namespace Pelnomex.Logging
                     // are not fetched.
                     xmlDoc.XmlResolver = null;
                     xmlDoc.Load(FSFilestream);
-                    XmlNodeList nodeList_ShowDetail = xmlDoc.GetElementsByTagName("LoggingEnabled");
+                    XmlNodeList nodeList_LoggingEnabled = xmlDoc.GetElementsByTagName("LoggingEnabled");
                     // Only the first LoggingEnabled element is read; if none exists Item(0) is
                     // null, the access throws and logging is treated as disabled.
-                    string Logging = nodeList_ShowDetail.Item(0).InnerText.ToString();
+                    string Logging = nodeList_LoggingEnabled.Item(0).InnerText.ToString();
                     // Only the exact text "1" enables logging; "0", "true", whitespace or any
                     // other value disables it.
                     if (Logging.Equals("0"))
