@@ -161,8 +161,6 @@ namespace Pelnomex.Logging
                 strLogFilePath = GetLogFilePath();
             }
             bool status = false;
-            string strBuf = string.Empty;
-            StackTrace stackTrace = new System.Diagnostics.StackTrace();
             try
             {
                 using (StreamWriter objWriter = new StreamWriter(strLogFilePath, true))
@@ -199,8 +197,6 @@ namespace Pelnomex.Logging
                 strLogFilePath = GetLogFilePath();
             }
             bool status = false;
-            string strBuf = string.Empty;
-            StackTrace stackTrace = new System.Diagnostics.StackTrace();
             try
             {
                 using (StreamWriter objWriter = new StreamWriter(strLogFilePath, true))
@@ -238,7 +234,6 @@ namespace Pelnomex.Logging
                 GetLogFilePath();
             }
             bool status = false;
-            string strBuf = string.Empty;
             try
             {
                 StackTrace stackTrace = new System.Diagnostics.StackTrace();
