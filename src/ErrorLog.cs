@@ -101,7 +101,7 @@ namespace Pelnomex.Logging
                     XmlNodeList nodeList_LoggingEnabled = xmlDoc.GetElementsByTagName("LoggingEnabled");
                     // Only the first LoggingEnabled element is read; if none exists Item(0) is
                     // null, the access throws and logging is treated as disabled.
-                    string Logging = nodeList_LoggingEnabled.Item(0).InnerText.ToString();
+                    string Logging = nodeList_LoggingEnabled.Item(0).InnerText;
                     // Only the exact text "1" enables logging; "0", "true", whitespace or any
                     // other value disables it.
                     if (Logging.Equals("0"))
@@ -317,7 +317,7 @@ namespace Pelnomex.Logging
         {
             try
             {
-                string ApplicationPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
+                string ApplicationPath = AppDomain.CurrentDomain.BaseDirectory;
                 // BaseDirectory normally ends in a backslash, so the first cut removes only that
                 // trailing separator and the second removes the last folder name.
                 int AppPathIndex = ApplicationPath.LastIndexOf(@"\");
