@@ -333,8 +333,7 @@ namespace Pelnomex.Logging
                     FolderName = BinFolder.Substring(0, indexOfBinFolder);
                 }
                 // Strips only a trailing bin folder name, keeping the separator before it.
-                string ApplicationPPath = FolderName.EndsWith(@"\bin") ? FolderName.Substring(0, FolderName.Length - 3) : FolderName;
-                return ApplicationPPath;
+                return FolderName.EndsWith(@"\bin") ? FolderName.Substring(0, FolderName.Length - 3) : FolderName;
             }
             catch (Exception)
             {
