@@ -236,7 +236,7 @@ namespace Pelnomex.Logging
             bool status = false;
             try
             {
-                StackTrace stackTrace = new System.Diagnostics.StackTrace();
+                StackTrace stackTrace = new StackTrace();
                 // Writes to DebugLogPath, not LogFilePath; if DebugLogPath is unset the writer
                 // throws and the method returns false.
                 using (StreamWriter objWriter = new StreamWriter(DebugLogPath, true))
